@@ -12,7 +12,7 @@ namespace KayokoBandit
         /// inactive in the hierarchy and their own Awake methods do not run there. The holder is
         /// recreated if it has been destroyed.
         /// </summary>
-        public static GameObject ClonePrefab(GameObject gameObject)
+        public static GameObject ClonePrefab(this GameObject gameObject)
         {
             if (!prefabHolder)
             {

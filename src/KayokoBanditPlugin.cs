@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Linq;
 
 using BepInEx;
+using HG;
 using R2API;
 using MwSkinAdditions;
 

@@ -1,0 +1,41 @@
+// The host's part: what BepInEx and the game do with the plugin, printing what the mod did.
+using System;
+using System.IO;
+using System.Linq;
+using BepInEx;
+using BepInEx.Bootstrap;
+using KayokoBandit;
+using RiskOfOptions;
+using RiskOfOptions.Options;
+using RoR2;
+using UnityEngine;
+
+// BepInEx's config folder, holding a saved voice volume other than the default of 1.
+Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "KayokoBanditExample", "config");
+Directory.CreateDirectory(Paths.ConfigPath);
+File.WriteAllLines(Path.Combine(Paths.ConfigPath, "com.Jallanor.KayokoBandit.cfg"), new[] { "[Sound]", "Kayoko Voice Volume = 1.5" });
+Chainloader.PluginInfos["com.rune580.riskofoptions"] = new BepInEx.Bootstrap.PluginInfo();
+
+Console.WriteLine("== BepInEx loads the plugin");
+Chainloader.LoadPlugin<KayokoBanditPlugin>();
+var bundle = AssetBundle.GetAllLoadedAssetBundles().Single();
+foreach (var material in new[] { "matKayokoBandit", "matKayokoPistol", "matHarukaShotgun" })
+{
+    Console.WriteLine($"material {material}: shader {bundle.LoadAsset<Material>("Assets/SkinAssets/KayokoBandit/" + material + ".mat").shader}");
+}
+
+Console.WriteLine("== The game loads the language twice");
+var language = new Language();
+for (var i = 0; i < 2; i++)
+{
+    language.LoadStrings();
+    Console.WriteLine("JALLANOR_SKIN_DEFKAYOKOBANDIT_NAME reads " + language.GetString("JALLANOR_SKIN_DEFKAYOKOBANDIT_NAME"));
+}
+
+Console.WriteLine("== Loading finished");
+RoR2Application.onLoadFinished();
+var slider = ModSettingsManager.options.OfType<StepSliderOption>().Single();
+Console.WriteLine($"settings screen: slider {slider.config.min} to {slider.config.max} step {slider.config.increment} on \"{KayokoBandit.Options.kayokoVoiceVolume.Value}\" (default {slider.configEntry.DefaultValue}); description \"{ModSettingsManager.modDescription}\"; icon {ModSettingsManager.modIcon}");
+Console.WriteLine("== The player moves the voice volume slider to 0.4");
+slider.configEntry.Value = 0.4f;
+Console.WriteLine("saved config: " + string.Join(" | ", File.ReadAllLines(Path.Combine(Paths.ConfigPath, "com.Jallanor.KayokoBandit.cfg"))));

@@ -1,0 +1,183 @@
+// Replacement for the MwSkinAdditions library (MwSkinAdditions): skin events, voice lines, facial
+// expressions and bone transformations, written from the mod's calls and comments.
+using System;
+using RoR2;
+using UnityEngine;
+
+namespace MwSkinAdditions
+{
+    public class EventSubOptions
+    {
+        public BoneTransformation[] boneTransformations = Array.Empty<BoneTransformation>();
+        public BlendShapeAnimation[] blinkAnimations = Array.Empty<BlendShapeAnimation>();
+        public IdleAnimation[] conditionalIdleAnimations = Array.Empty<IdleAnimation>();
+        public bool useAnimations;
+        public VoiceGroup[] voiceGroups = Array.Empty<VoiceGroup>();
+    }
+
+    public class EventSub
+    {
+        public EventSubOptions options = new EventSubOptions();
+        /// <summary>Slot 0 the run skin, slot 1 the lobby skin.</summary>
+        public SkinDef[] skinDefs;
+
+        public event Action<GameObject> SkinAppliedRun;
+        public event Action<GameObject> SkinAppliedLobby;
+        public event Action<GameObject> BearDamageBlock;
+        public event Action<GameObject, float> Heal;
+        public event Action<GameObject, DamageReport> TakeDamage;
+        public event Action<GameObject> Death;
+        public event Action<GameObject> DefeatBossGroup;
+        public event Action<GameObject, ItemIndex> GetItem;
+        public event Action<GameObject> HoldoutZoneCharged;
+        public event Action<GameObject> Idle;
+        public event Action<GameObject> LeavePod;
+        public event Action<GameObject> LeaveSpawnTeleporterState;
+        public event Action<GameObject> LeaveStage;
+        public event Action<GameObject> LevelUp;
+        public event Action<GameObject> MithrixDefeat;
+        public event Action<GameObject> ShrineFailure;
+        public event Action<GameObject> ShrineSuccess;
+        public event Action<GameObject> TeleporterEnd;
+        public event Action<GameObject> TeleporterStart;
+        public event Action<GameObject> UseEquipment;
+        public event Action<GameObject> UseSecondary;
+        public event Action<GameObject> UseSpecial;
+        public event Action<GameObject> UseUtility;
+
+        public void Init() { }
+    }
+
+    public class VoiceInfo
+    {
+        public readonly string eventName;
+        public readonly float approxDuration;
+
+        public VoiceInfo(string eventName, float approxDuration)
+        {
+            this.eventName = eventName;
+            this.approxDuration = approxDuration;
+        }
+    }
+
+    public class VoiceArray
+    {
+        public readonly VoiceInfo[] voiceLines;
+
+        public VoiceArray(params VoiceInfo[] voiceLines) => this.voiceLines = voiceLines;
+    }
+
+    /// <summary>Voice sets that share one cooldown of minCooldown to maxCooldown seconds after a line.</summary>
+    public class VoiceGroup
+    {
+        public readonly VoiceArray[] voiceArrays;
+        public readonly float minCooldown, maxCooldown;
+
+        public VoiceGroup(VoiceArray[] voiceArrays, float minCooldown, float maxCooldown)
+        {
+            this.voiceArrays = voiceArrays;
+            this.minCooldown = minCooldown;
+            this.maxCooldown = maxCooldown;
+        }
+    }
+
+    public static class MwUtils
+    {
+        public static object RandomChoice(Array array) => array.GetValue(UnityEngine.Random.Range(0, array.Length));
+    }
+
+    public class VoiceController : MonoBehaviour
+    {
+        public void TryPlayRandomUniqueSoundServer(VoiceArray voiceArray, GameObject body, float chance = 1) { }
+
+        public void TryPlayRandomSoundServer(VoiceArray voiceArray, GameObject body) { }
+
+        public static void PlaySound(VoiceInfo voiceInfo, GameObject gameObject) { }
+    }
+
+    public class BlendShapeAnimation
+    {
+        public readonly string rendererName, blendShapeName;
+        public readonly int layer, priority;
+        public readonly float fadeIn, duration, fadeOut;
+        public readonly bool blocksBlink;
+
+        public BlendShapeAnimation(string rendererName, string blendShapeName, int layer, int priority, float fadeIn, float duration, float fadeOut, bool blocksBlink)
+        {
+            this.rendererName = rendererName;
+            this.blendShapeName = blendShapeName;
+            this.layer = layer;
+            this.priority = priority;
+            this.fadeIn = fadeIn;
+            this.duration = duration;
+            this.fadeOut = fadeOut;
+            this.blocksBlink = blocksBlink;
+        }
+    }
+
+    public class BlinkBlendShapeAnimation : BlendShapeAnimation
+    {
+        public BlinkBlendShapeAnimation(string rendererName, string blendShapeName, int layer, int priority, float fadeIn, float duration, float fadeOut, bool blocksBlink)
+            : base(rendererName, blendShapeName, layer, priority, fadeIn, duration, fadeOut, blocksBlink) { }
+    }
+
+    public class IdleAnimation
+    {
+        public readonly BlendShapeAnimation[] animations;
+        public readonly Func<ExpressionController, bool> condition;
+        /// <summary>Passed by the skin; this replacement does not read it.</summary>
+        public readonly bool flag;
+
+        public IdleAnimation(BlendShapeAnimation[] animations, Func<ExpressionController, bool> condition, bool flag)
+        {
+            this.animations = animations;
+            this.condition = condition;
+            this.flag = flag;
+        }
+    }
+
+    public class ExpressionController : MonoBehaviour
+    {
+        public CharacterBody characterBody;
+
+        public void TryPlayAnimation(BlendShapeAnimation animation) { }
+    }
+
+    [Flags]
+    public enum TransformContexts
+    {
+        None = 0,
+        Body = 1,
+        LobbyDisplayPrefab = 2,
+        All = Body | LobbyDisplayPrefab,
+    }
+
+    public class BoneTransformation
+    {
+        public readonly string path, newParentPath;
+        public readonly Vector3 scale, position;
+        public readonly TransformContexts contexts;
+        public Animator animator;
+        public Transform relativeBoneOverride;
+        public Vector3 positionOverride;
+
+        public event Action<BoneTransformation> OnUpdate;
+
+        public BoneTransformation(string path, Vector3 scale) : this(path, scale, Vector3.zero, TransformContexts.All) { }
+
+        public BoneTransformation(string path, Vector3 scale, Vector3 position, string newParentPath) : this(path, scale, position, TransformContexts.All) =>
+            this.newParentPath = newParentPath;
+
+        public BoneTransformation(string path, Vector3 scale, Vector3 position, TransformContexts contexts)
+        {
+            this.path = path;
+            this.scale = scale;
+            this.position = position;
+            this.contexts = contexts;
+        }
+
+        public void SetRelativeBoneOverrideByPath(string bonePath) { }
+
+        public void RemoveAllOverrides() { }
+    }
+}

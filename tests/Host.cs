@@ -1,0 +1,32 @@
+using System.IO;
+using System.Reflection;
+using BepInEx;
+using BepInEx.Bootstrap;
+using KayokoBandit;
+using RoR2;
+using Xunit;
+
+// The plugin keeps static state, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace KayokoBandit.Tests
+{
+    /// <summary>The host's part that every test shares: loading the plugin as the example does.</summary>
+    static class Host
+    {
+        /// <summary>
+        /// Loads the plugin with RiskOfOptions installed and its config in a fresh folder. The game
+        /// loads the plugin once; a test loads it again, so the skins array it hands on starts empty.
+        /// </summary>
+        public static KayokoBanditPlugin LoadPlugin(string savedConfig = "")
+        {
+            Paths.ConfigPath = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(Paths.ConfigPath, "com.Jallanor.KayokoBandit.cfg"), savedConfig);
+            Chainloader.PluginInfos["com.rune580.riskofoptions"] = new PluginInfo();
+            RoR2Application.onLoadFinished = null;
+            BodyCatalog.availability = new ResourceAvailability();
+            typeof(KayokoBanditPlugin).GetField("skins", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new SkinDef[2]);
+            return Chainloader.LoadPlugin<KayokoBanditPlugin>();
+        }
+    }
+}
