@@ -5,6 +5,7 @@ using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
 using KayokoBandit;
+using R2API;
 using RiskOfOptions;
 using RiskOfOptions.Options;
 using RoR2;
@@ -39,3 +40,33 @@ Console.WriteLine($"settings screen: slider {slider.config.min} to {slider.confi
 Console.WriteLine("== The player moves the voice volume slider to 0.4");
 slider.configEntry.Value = 0.4f;
 Console.WriteLine("saved config: " + string.Join(" | ", File.ReadAllLines(Path.Combine(Paths.ConfigPath, "com.Jallanor.KayokoBandit.cfg"))));
+
+Console.WriteLine("== The body catalog becomes available");
+var bandit = BanditContent.Build();
+BanditContent.HandToCatalog(bandit);
+var bodySkin = default(SkinDef);
+foreach (var (where, model) in new[] { ("body", bandit.bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject), ("display", bandit.displayPrefab.transform.GetChild(0).gameObject) })
+{
+    var skins = model.GetComponent<ModelSkinController>().skins;
+    var skin = skins.Last();
+    bodySkin ??= skin;
+    Console.WriteLine($"{where} {model.name} skins: {string.Join(", ", skins.Select(s => s.name))}");
+    Console.WriteLine($"  {skin.name}: token {skin.nameToken}, root {skin.rootObject.transform.parent.name}/{skin.rootObject.name}, icon {skin.icon}, base skin {skin.baseSkins[0].name}");
+    foreach (var info in skin.skinDefParams.rendererInfos)
+    {
+        Console.WriteLine($"  renderer {info.renderer}: material {info.defaultMaterial?.name ?? "none"}, shadows {info.defaultShadowCastingMode}");
+    }
+    foreach (var replacement in skin.skinDefParams.meshReplacements)
+    {
+        Console.WriteLine($"  mesh of {replacement.renderer}: {replacement.mesh}");
+    }
+    foreach (var activation in skin.skinDefParams.gameObjectActivations)
+    {
+        Console.WriteLine($"  spawns on {activation.gameObject}: {activation.prefab} with {activation.prefab.GetComponent<InsertBones>().newBones.Count} bones");
+    }
+}
+Console.WriteLine("item displays of the in-game skin:");
+foreach (var (item, group) in SkinIDRS.groupOverrides[bodySkin])
+{
+    Console.WriteLine($"  {item}: " + string.Join("; ", group.rules.Select(r => r.ruleType == ItemDisplayRuleType.LimbMask ? $"LimbMask {r.limbMask}" : $"{r.ruleType} {r.followerPrefab} on {r.childName}")));
+}

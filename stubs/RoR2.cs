@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MonoMod.RuntimeDetour.HookGen;
+using Generics.Dynamics;
 using RoR2.ContentManagement;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -223,6 +224,93 @@ namespace RoR2
     public struct DisplayRuleGroup
     {
         public ItemDisplayRule[] rules;
+    }
+
+    /// <summary>The stand-in's own: Bandit's content as the skin expects it, built as prefab assets.</summary>
+    public static class BanditContent
+    {
+        static readonly string[] armature =
+        {
+            "BanditArmature/ROOT/base/pelvis/thigh.r/calf.r/foot.r/toe.r",
+            "BanditArmature/ROOT/base/stomach/chest/head/hat",
+            "BanditArmature/ROOT/base/stomach/chest/clavicle.l/upper_arm.l/lower_arm.l/hand.l",
+            "BanditArmature/ROOT/base/stomach/chest/clavicle.r/upper_arm.r",
+            "BanditArmature/ROOT/base/MainWeapon",
+            "BanditArmature/SideWeapon",
+            "BanditArmature/WeaponHandControl.l",
+        };
+        static readonly string[] rendererNames = { "Bandit2BodyMesh", "Bandit2AccessoriesMesh", "Bandit2CoatMesh", "Bandit2HatMesh", "Bandit2ArmsMesh", "BanditPistolMesh", "BanditShotgunMesh" };
+
+        /// <summary>Bandit's survivor: Bandit2Body with its model, and a display prefab holding the same model one level down.</summary>
+        public static SurvivorDef Build()
+        {
+            var survivor = ScriptableObject.CreateInstance<SurvivorDef>();
+            survivor.bodyPrefab = EngineStandIn.MakeAsset(new GameObject("Bandit2Body"));
+            survivor.bodyPrefab.AddComponent<CharacterBody>();
+            survivor.bodyPrefab.AddComponent<HealthComponent>();
+            survivor.bodyPrefab.AddComponent<ModelLocator>().modelTransform = Model(survivor.bodyPrefab.transform).transform;
+            survivor.displayPrefab = EngineStandIn.MakeAsset(new GameObject("Bandit2Display"));
+            Model(survivor.displayPrefab.transform);
+            return survivor;
+        }
+
+        /// <summary>Hands the catalog the survivor's body (unless left out) and the survivor, then makes it available.</summary>
+        public static void HandToCatalog(SurvivorDef survivor, bool includeBody = true)
+        {
+            BodyCatalog.SetBodyPrefabs(includeBody ? new[] { survivor.bodyPrefab } : Array.Empty<GameObject>());
+            ContentManager.survivorDefs = new[] { survivor };
+            BodyCatalog.availability.MakeAvailable();
+        }
+
+        static GameObject Model(Transform parent)
+        {
+            var model = Child(parent, "mdlBandit2");
+            var bones = new List<Transform>();
+            foreach (var path in armature)
+            {
+                var bone = model.transform;
+                foreach (var name in path.Split('/'))
+                {
+                    bone = bone.Find(name) ?? Child(bone, name).transform;
+                    if (!bones.Contains(bone))
+                    {
+                        bones.Add(bone);
+                    }
+                }
+            }
+            model.transform.Find("BanditArmature/ROOT/base/pelvis/thigh.r").gameObject.AddComponent<DynamicBoneCollider>();
+
+            var defaultSkin = ScriptableObject.CreateInstance<SkinDef>();
+            defaultSkin.name = "skinBanditDefault";
+            defaultSkin.rootObject = model;
+            defaultSkin.skinDefParams = ScriptableObject.CreateInstance<SkinDefParams>();
+            var renderers = rendererNames.Select(name => Child(model.transform, name).AddComponent<SkinnedMeshRenderer>()).ToArray();
+            foreach (var renderer in renderers)
+            {
+                renderer.bones = renderer.name == "BanditPistolMesh" ? new[] { bones.Find(b => b.name == "SideWeapon") }
+                    : renderer.name == "BanditShotgunMesh" ? new[] { bones.Find(b => b.name == "MainWeapon") }
+                    : bones.ToArray();
+                renderer.sharedMaterial = new Material { name = "mat" + renderer.name };
+                renderer.sharedMesh = new Mesh { name = renderer.name };
+            }
+            defaultSkin.skinDefParams.rendererInfos = renderers.Select(r => new CharacterModel.RendererInfo { renderer = r, defaultMaterial = r.sharedMaterial, defaultShadowCastingMode = ShadowCastingMode.On }).ToArray();
+            defaultSkin.skinDefParams.meshReplacements = renderers.Select(r => new SkinDefParams.MeshReplacement { renderer = r, mesh = r.sharedMesh }).ToArray();
+
+            model.AddComponent<ModelSkinController>().skins = new[] { defaultSkin };
+            var animator = model.AddComponent<Animator>();
+            animator.layerNames = new[] { "Base Layer", "Body, SideWeapon" };
+            animator.layerWeights = new float[] { 1, 0 };
+            model.AddComponent<InverseKinematics>();
+            return model;
+        }
+
+        static GameObject Child(Transform parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.parent = parent;
+            child.transform.localPosition = new Vector3(0, 0.1f, 0);
+            return child;
+        }
     }
 }
 

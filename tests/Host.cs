@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Reflection;
 using BepInEx;
@@ -25,8 +26,30 @@ namespace KayokoBandit.Tests
             Chainloader.PluginInfos["com.rune580.riskofoptions"] = new PluginInfo();
             RoR2Application.onLoadFinished = null;
             BodyCatalog.availability = new ResourceAvailability();
-            typeof(KayokoBanditPlugin).GetField("skins", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new SkinDef[2]);
+            skinsField.SetValue(null, new SkinDef[2]);
             return Chainloader.LoadPlugin<KayokoBanditPlugin>();
+        }
+
+        static readonly FieldInfo skinsField = typeof(KayokoBanditPlugin).GetField("skins", BindingFlags.NonPublic | BindingFlags.Static);
+
+        /// <summary>The plugin's skins slots: 0 the body skin, 1 the display skin.</summary>
+        public static SkinDef[] Slots => (SkinDef[])skinsField.GetValue(null);
+
+        /// <summary>What action prints, the plugin's log among it.</summary>
+        public static string CaptureOutput(Action action)
+        {
+            var output = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
+            return output.ToString();
         }
     }
 }
