@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
+using Generics.Dynamics;
 using KayokoBandit;
 using R2API;
 using RiskOfOptions;
 using RiskOfOptions.Options;
 using RoR2;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 // BepInEx's config folder, holding a saved voice volume other than the default of 1.
 Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "KayokoBanditExample", "config");
@@ -45,12 +47,12 @@ Console.WriteLine("== The body catalog becomes available");
 var bandit = BanditContent.Build();
 BanditContent.HandToCatalog(bandit);
 var bodySkin = default(SkinDef);
-foreach (var (where, model) in new[] { ("body", bandit.bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject), ("display", bandit.displayPrefab.transform.GetChild(0).gameObject) })
+foreach (var (where, bodyOrDisplay) in new[] { ("body", bandit.bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject), ("display", bandit.displayPrefab.transform.GetChild(0).gameObject) })
 {
-    var skins = model.GetComponent<ModelSkinController>().skins;
+    var skins = bodyOrDisplay.GetComponent<ModelSkinController>().skins;
     var skin = skins.Last();
     bodySkin ??= skin;
-    Console.WriteLine($"{where} {model.name} skins: {string.Join(", ", skins.Select(s => s.name))}");
+    Console.WriteLine($"{where} {bodyOrDisplay.name} skins: {string.Join(", ", skins.Select(s => s.name))}");
     Console.WriteLine($"  {skin.name}: token {skin.nameToken}, root {skin.rootObject.transform.parent.name}/{skin.rootObject.name}, icon {skin.icon}, base skin {skin.baseSkins[0].name}");
     foreach (var info in skin.skinDefParams.rendererInfos)
     {
@@ -69,4 +71,43 @@ Console.WriteLine("item displays of the in-game skin:");
 foreach (var (item, group) in SkinIDRS.groupOverrides[bodySkin])
 {
     Console.WriteLine($"  {item}: " + string.Join("; ", group.rules.Select(r => r.ruleType == ItemDisplayRuleType.LimbMask ? $"LimbMask {r.limbMask}" : $"{r.ruleType} {r.followerPrefab} on {r.childName}")));
+}
+
+Console.WriteLine("== Character select: the display model applies the skin");
+var displayModel = Object.Instantiate(bandit.displayPrefab).transform.GetChild(0);
+displayModel.GetComponent<ModelSkinController>().ApplySkin(1);
+PrintWorn(displayModel);
+
+Console.WriteLine("== A run: a Stage, a Bandit wearing the skin and one wearing the default");
+new GameObject("Stage").AddComponent<Stage>();
+var body = Object.Instantiate(bandit.bodyPrefab);
+var model = body.GetComponent<ModelLocator>().modelTransform;
+model.GetComponent<ModelSkinController>().ApplySkin(1);
+var otherModel = Object.Instantiate(bandit.bodyPrefab).GetComponent<ModelLocator>().modelTransform;
+otherModel.GetComponent<ModelSkinController>().ApplySkin(0);
+PrintWorn(model);
+Console.WriteLine($"inverse kinematics enabled: skinned body {model.GetComponent<InverseKinematics>().enabled}, default body {otherModel.GetComponent<InverseKinematics>().enabled}");
+
+Console.WriteLine("== Character select: the display switches back to the default skin");
+displayModel.GetComponent<ModelSkinController>().ApplySkin(0);
+PrintWorn(displayModel);
+
+static void PrintWorn(Transform model)
+{
+    foreach (var renderer in model.GetComponentsInChildren<SkinnedMeshRenderer>(true))
+    {
+        Console.WriteLine($"  {renderer}: mesh {renderer.sharedMesh}, material {renderer.sharedMaterial?.name ?? "none"}, {renderer.bones.Length} bones{Spliced(renderer.bones, "toe.r")}{Spliced(renderer.bones, "hat")}");
+    }
+    foreach (var spawned in model.GetComponentsInChildren<InsertBones>(true).Select(i => i.transform))
+    {
+        var colliders = spawned.GetComponents<DynamicBone>().SelectMany(d => d.m_Colliders).Select(c => $"{c} in {c.transform.root}");
+        Console.WriteLine($"  spawned {spawned} under {spawned.parent} at {spawned.localPosition}, rotation {spawned.localEulerAngles}, scale {spawned.localScale}; dynamic colliders: {string.Join(", ", colliders.DefaultIfEmpty("none"))}");
+    }
+}
+
+static string Spliced(Transform[] bones, string after)
+{
+    var i = Array.FindIndex(bones, b => b.name == after);
+    var inserted = bones.Skip(i + 1).TakeWhile(b => b.GetComponentInParent<InsertBones>()).ToArray();
+    return i < 0 || inserted.Length == 0 ? "" : $", {inserted.Length} after {after} ({inserted[0]} to {inserted[^1]}, in {inserted[0].root})";
 }

@@ -1,6 +1,8 @@
 // Replacement for the MwSkinAdditions library (MwSkinAdditions): skin events, voice lines, facial
 // expressions and bone transformations, written from the mod's calls and comments.
 using System;
+using System.Collections.Generic;
+using MonoMod.RuntimeDetour.HookGen;
 using RoR2;
 using UnityEngine;
 
@@ -45,7 +47,37 @@ namespace MwSkinAdditions
         public event Action<GameObject> UseSpecial;
         public event Action<GameObject> UseUtility;
 
-        public void Init() { }
+        static readonly List<EventSub> initialised = new List<EventSub>();
+
+        /// <summary>Hooks ModelSkinController.ApplySkin: applying skinDefs[0] or skinDefs[1] sets the model up.</summary>
+        public void Init()
+        {
+            initialised.Add(this);
+            HookEndpointManager.Add(typeof(ModelSkinController).GetMethod(nameof(ModelSkinController.ApplySkin)), (Action<Action<ModelSkinController, int>, ModelSkinController, int>)OnApplySkin);
+        }
+
+        void OnApplySkin(Action<ModelSkinController, int> orig, ModelSkinController self, int skinIndex)
+        {
+            orig(self, skinIndex);
+            var skin = self.skins[skinIndex];
+            var body = self.GetComponentInParent<CharacterBody>();
+            if (skin == skinDefs[0] && body)
+            {
+                AddOnce<VoiceController>(body.gameObject);
+                if (options.useAnimations)
+                {
+                    AddOnce<ExpressionController>(body.gameObject);
+                }
+                SkinAppliedRun?.Invoke(body.gameObject);
+            }
+            else if (skin == skinDefs[1])
+            {
+                AddOnce<VoiceController>(self.gameObject);
+                SkinAppliedLobby?.Invoke(self.gameObject);
+            }
+        }
+
+        static T AddOnce<T>(GameObject gameObject) where T : Component => gameObject.GetComponent<T>() ?? gameObject.AddComponent<T>();
     }
 
     public class VoiceInfo

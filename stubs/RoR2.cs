@@ -22,6 +22,43 @@ namespace RoR2
         public Sprite icon;
         public UnlockableDef unlockableDef;
         public SkinDef[] baseSkins = Array.Empty<SkinDef>();
+
+        /// <summary>
+        /// Applies baseSkins, then this skin's params, to model, finding each renderer and object
+        /// again by its path below rootObject. Spawned prefabs are added to spawned.
+        /// </summary>
+        internal void Apply(GameObject model, List<GameObject> spawned)
+        {
+            foreach (var baseSkin in baseSkins)
+            {
+                baseSkin.Apply(model, spawned);
+            }
+            foreach (var info in skinDefParams.rendererInfos)
+            {
+                Find(model, info.renderer.transform).GetComponent<Renderer>().sharedMaterial = info.defaultMaterial;
+            }
+            foreach (var replacement in skinDefParams.meshReplacements)
+            {
+                Find(model, replacement.renderer.transform).GetComponent<SkinnedMeshRenderer>().sharedMesh = replacement.mesh;
+            }
+            foreach (var activation in skinDefParams.gameObjectActivations)
+            {
+                var target = Find(model, activation.gameObject.transform);
+                if (!activation.spawnPrefabOnModelObject)
+                {
+                    target.gameObject.SetActive(activation.shouldActivate);
+                    continue;
+                }
+                var instance = Instantiate(activation.prefab, target);
+                instance.transform.localPosition = activation.localPosition;
+                instance.transform.localEulerAngles = activation.localRotation;
+                instance.transform.localScale = activation.localScale;
+                spawned.Add(instance);
+            }
+        }
+
+        Transform Find(GameObject model, Transform original) =>
+            model.transform.Find(Util.BuildPrefabTransformPath(rootObject.transform, original, false, false));
     }
 
     public class SkinDefParams : ScriptableObject
@@ -74,6 +111,19 @@ namespace RoR2
     {
         public SkinDef[] skins = Array.Empty<SkinDef>();
         public int currentSkinIndex = -1;
+        readonly List<GameObject> spawned = new List<GameObject>();
+
+        /// <summary>Hookable. Destroys what the previous skin spawned, then applies skins[skinIndex].</summary>
+        public void ApplySkin(int skinIndex) =>
+            HookEndpointManager.Chain<Action<ModelSkinController, int>>(typeof(ModelSkinController).GetMethod(nameof(ApplySkin)), (self, index) => self.ApplySkinOrig(index))(this, skinIndex);
+
+        void ApplySkinOrig(int skinIndex)
+        {
+            spawned.ForEach(Destroy);
+            spawned.Clear();
+            currentSkinIndex = skinIndex;
+            skins[skinIndex].Apply(gameObject, spawned);
+        }
     }
 
     public class Language

@@ -5,6 +5,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using KayokoBandit;
 using RoR2;
+using UnityEngine;
 using Xunit;
 
 // The plugin keeps static state, so tests run one at a time.
@@ -28,6 +29,15 @@ namespace KayokoBandit.Tests
             BodyCatalog.availability = new ResourceAvailability();
             skinsField.SetValue(null, new SkinDef[2]);
             return Chainloader.LoadPlugin<KayokoBanditPlugin>();
+        }
+
+        /// <summary>Loads the plugin, makes Bandit's content available and spawns a Bandit2Body; returns its model.</summary>
+        public static Transform SpawnBandit(out SurvivorDef bandit)
+        {
+            LoadPlugin();
+            bandit = BanditContent.Build();
+            BanditContent.HandToCatalog(bandit);
+            return UnityEngine.Object.Instantiate(bandit.bodyPrefab).GetComponent<ModelLocator>().modelTransform;
         }
 
         static readonly FieldInfo skinsField = typeof(KayokoBanditPlugin).GetField("skins", BindingFlags.NonPublic | BindingFlags.Static);

@@ -17,9 +17,7 @@ namespace KayokoBandit.Tests
         [Fact]
         public void CatalogAvailable_AppendsSkinToBodyAndDisplayModels()
         {
-            Host.LoadPlugin();
-            var bandit = BanditContent.Build();
-            BanditContent.HandToCatalog(bandit);
+            Host.SpawnBandit(out var bandit);
 
             foreach (var (model, slot) in new[] { (BodyModel(bandit), 0), (DisplayModel(bandit), 1) })
             {
@@ -41,8 +39,7 @@ namespace KayokoBandit.Tests
         [Fact]
         public void CatalogAvailable_RegistersItemDisplaysForBodySkin()
         {
-            Host.LoadPlugin();
-            BanditContent.HandToCatalog(BanditContent.Build());
+            Host.SpawnBandit(out _);
 
             var overrides = SkinIDRS.groupOverrides[Host.Slots[0]];
             Assert.Equal(new[] { RoR2_Base_CritGlasses.CritGlasses_asset, RoR2_DLC1_CritGlassesVoid.CritGlassesVoid_asset, RoR2_Base_Hoof.Hoof_asset, RoR2_DLC1_LunarSun.LunarSun_asset },
