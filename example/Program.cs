@@ -6,6 +6,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using Generics.Dynamics;
 using KayokoBandit;
+using MwSkinAdditions;
 using R2API;
 using RiskOfOptions;
 using RiskOfOptions.Options;
@@ -18,6 +19,8 @@ Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "KayokoBanditExample", "conf
 Directory.CreateDirectory(Paths.ConfigPath);
 File.WriteAllLines(Path.Combine(Paths.ConfigPath, "com.Jallanor.KayokoBandit.cfg"), new[] { "[Sound]", "Kayoko Voice Volume = 1.5" });
 Chainloader.PluginInfos["com.rune580.riskofoptions"] = new BepInEx.Bootstrap.PluginInfo();
+// Seeded, so the voice lines' rolls repeat from run to run.
+UnityEngine.Random.InitState(9);
 
 Console.WriteLine("== BepInEx loads the plugin");
 Chainloader.LoadPlugin<KayokoBanditPlugin>();
@@ -77,6 +80,11 @@ Console.WriteLine("== Character select: the display model applies the skin");
 var displayModel = Object.Instantiate(bandit.displayPrefab).transform.GetChild(0);
 displayModel.GetComponent<ModelSkinController>().ApplySkin(1);
 PrintWorn(displayModel);
+Console.WriteLine($"the player picks the skin again at {Time.time:0.##} s");
+displayModel.GetComponent<ModelSkinController>().ApplySkin(1);
+Wait(5);
+Console.WriteLine($"and again at {Time.time:0.##} s");
+displayModel.GetComponent<ModelSkinController>().ApplySkin(1);
 
 Console.WriteLine("== A run: a Stage, a Bandit wearing the skin and one wearing the default");
 new GameObject("Stage").AddComponent<Stage>();
@@ -87,6 +95,31 @@ var otherModel = Object.Instantiate(bandit.bodyPrefab).GetComponent<ModelLocator
 otherModel.GetComponent<ModelSkinController>().ApplySkin(0);
 PrintWorn(model);
 Console.WriteLine($"inverse kinematics enabled: skinned body {model.GetComponent<InverseKinematics>().enabled}, default body {otherModel.GetComponent<InverseKinematics>().enabled}");
+
+Console.WriteLine("== The run's events on the skinned body, time moving on between them");
+Raise("TakeDamage", 0.5f, new DamageReport());
+Raise("Heal", 0.5f, 20f);
+Raise("Heal", 0.5f, 40f);
+Raise("LevelUp", 0.5f);
+Raise("GetItem", 10, ItemIndex.None);
+Raise("UseSecondary", 0.5f);
+Raise("UseSecondary", 10);
+Raise("UseSpecial", 0.5f);
+Raise("TeleporterStart", 0.5f);
+Raise("DefeatBossGroup", 20);
+Raise("DefeatBossGroup", 0.5f);
+Raise("ShrineFailure", 0.5f);
+Raise("Idle", 0.5f);
+Raise("Death", 0.5f);
+Console.WriteLine("raise TakeDamage on the body with the default skin");
+EventSub.Raise("TakeDamage", otherModel.parent.gameObject, new DamageReport());
+
+void Raise(string eventName, float thenWait, params object[] args)
+{
+    Console.WriteLine($"raise {eventName}{string.Concat(args.Where(a => a is float).Select(a => " " + a))} at {Time.time:0.##} s");
+    EventSub.Raise(eventName, body, args);
+    Wait(thenWait);
+}
 
 Console.WriteLine("== Character select: the display switches back to the default skin");
 displayModel.GetComponent<ModelSkinController>().ApplySkin(0);
@@ -110,4 +143,12 @@ static string Spliced(Transform[] bones, string after)
     var i = Array.FindIndex(bones, b => b.name == after);
     var inserted = bones.Skip(i + 1).TakeWhile(b => b.GetComponentInParent<InsertBones>()).ToArray();
     return i < 0 || inserted.Length == 0 ? "" : $", {inserted.Length} after {after} ({inserted[0]} to {inserted[^1]}, in {inserted[0].root})";
+}
+
+static void Wait(float seconds)
+{
+    for (var end = Time.time + seconds; Time.time < end;)
+    {
+        EngineStandIn.RunFrame(0.05f);
+    }
 }

@@ -2,9 +2,12 @@
 // expressions and bone transformations, written from the mod's calls and comments.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using MonoMod.RuntimeDetour.HookGen;
 using RoR2;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace MwSkinAdditions
 {
@@ -63,7 +66,7 @@ namespace MwSkinAdditions
             var body = self.GetComponentInParent<CharacterBody>();
             if (skin == skinDefs[0] && body)
             {
-                AddOnce<VoiceController>(body.gameObject);
+                AddOnce<VoiceController>(body.gameObject).voiceGroups = options.voiceGroups;
                 if (options.useAnimations)
                 {
                     AddOnce<ExpressionController>(body.gameObject);
@@ -72,8 +75,22 @@ namespace MwSkinAdditions
             }
             else if (skin == skinDefs[1])
             {
-                AddOnce<VoiceController>(self.gameObject);
+                AddOnce<VoiceController>(self.gameObject).voiceGroups = options.voiceGroups;
                 SkinAppliedLobby?.Invoke(self.gameObject);
+            }
+        }
+
+        /// <summary>
+        /// The game's side: raises the event eventName with body and args on each initialised EventSub
+        /// whose run skin the body's model wears.
+        /// </summary>
+        public static void Raise(string eventName, GameObject body, params object[] args)
+        {
+            var controller = body.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>();
+            foreach (var eventSub in initialised.Where(e => controller.currentSkinIndex >= 0 && controller.skins[controller.currentSkinIndex] == e.skinDefs[0]))
+            {
+                var handlers = (Delegate)typeof(EventSub).GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(eventSub);
+                handlers?.DynamicInvoke(new object[] { body }.Concat(args).ToArray());
             }
         }
 
@@ -115,16 +132,56 @@ namespace MwSkinAdditions
 
     public static class MwUtils
     {
-        public static object RandomChoice(Array array) => array.GetValue(UnityEngine.Random.Range(0, array.Length));
+        public static object RandomChoice(Array array) => array.GetValue(Random.Range(0, array.Length));
     }
 
+    /// <summary>Plays voice lines on its object; "Server" lines play locally here.</summary>
     public class VoiceController : MonoBehaviour
     {
-        public void TryPlayRandomUniqueSoundServer(VoiceArray voiceArray, GameObject body, float chance = 1) { }
+        internal VoiceGroup[] voiceGroups = Array.Empty<VoiceGroup>();
+        readonly Dictionary<VoiceGroup, float> cooldownEnds = new Dictionary<VoiceGroup, float>();
+        readonly Dictionary<VoiceArray, VoiceInfo> lastLines = new Dictionary<VoiceArray, VoiceInfo>();
 
-        public void TryPlayRandomSoundServer(VoiceArray voiceArray, GameObject body) { }
+        /// <summary>
+        /// Unless voiceArray's group cools down or the roll fails chance, plays a random line other
+        /// than the last one played from voiceArray.
+        /// </summary>
+        public void TryPlayRandomUniqueSoundServer(VoiceArray voiceArray, GameObject body, float chance = 1)
+        {
+            if (!CoolingDown(voiceArray) && Random.value < chance)
+            {
+                lastLines.TryGetValue(voiceArray, out var lastLine);
+                Play(voiceArray, body, voiceArray.voiceLines.Where(l => l != lastLine).ToArray());
+            }
+        }
 
-        public static void PlaySound(VoiceInfo voiceInfo, GameObject gameObject) { }
+        /// <summary>Unless voiceArray's group cools down, plays a random line from it.</summary>
+        public void TryPlayRandomSoundServer(VoiceArray voiceArray, GameObject body)
+        {
+            if (!CoolingDown(voiceArray))
+            {
+                Play(voiceArray, body, voiceArray.voiceLines);
+            }
+        }
+
+        public static void PlaySound(VoiceInfo voiceInfo, GameObject gameObject) => AkSoundEngine.PostEvent(voiceInfo.eventName, gameObject);
+
+        /// <summary>The line's group then cools down for its approxDuration plus a random cooldown.</summary>
+        void Play(VoiceArray voiceArray, GameObject body, VoiceInfo[] lines)
+        {
+            var line = (VoiceInfo)MwUtils.RandomChoice(lines);
+            lastLines[voiceArray] = line;
+            var group = GroupOf(voiceArray);
+            if (group != null)
+            {
+                cooldownEnds[group] = Time.time + line.approxDuration + Random.Range(group.minCooldown, group.maxCooldown);
+            }
+            PlaySound(line, body);
+        }
+
+        bool CoolingDown(VoiceArray voiceArray) => GroupOf(voiceArray) is VoiceGroup group && cooldownEnds.TryGetValue(group, out var end) && Time.time < end;
+
+        VoiceGroup GroupOf(VoiceArray voiceArray) => voiceGroups.FirstOrDefault(g => g.voiceArrays.Contains(voiceArray));
     }
 
     public class BlendShapeAnimation
