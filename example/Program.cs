@@ -19,8 +19,11 @@ Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "KayokoBanditExample", "conf
 Directory.CreateDirectory(Paths.ConfigPath);
 File.WriteAllLines(Path.Combine(Paths.ConfigPath, "com.Jallanor.KayokoBandit.cfg"), new[] { "[Sound]", "Kayoko Voice Volume = 1.5" });
 Chainloader.PluginInfos["com.rune580.riskofoptions"] = new BepInEx.Bootstrap.PluginInfo();
+// The face the example watches, and what it last showed of it.
+SkinnedMeshRenderer face = null;
+string shownShapes = "", shownFace = "";
 // Seeded, so the voice lines' rolls repeat from run to run.
-UnityEngine.Random.InitState(9);
+UnityEngine.Random.InitState(2);
 
 Console.WriteLine("== BepInEx loads the plugin");
 Chainloader.LoadPlugin<KayokoBanditPlugin>();
@@ -78,6 +81,7 @@ foreach (var (item, group) in SkinIDRS.groupOverrides[bodySkin])
 
 Console.WriteLine("== Character select: the display model applies the skin");
 var displayModel = Object.Instantiate(bandit.displayPrefab).transform.GetChild(0);
+var displayMainWeapon = displayModel.Find("BanditArmature/ROOT/base/MainWeapon");
 displayModel.GetComponent<ModelSkinController>().ApplySkin(1);
 PrintWorn(displayModel);
 Console.WriteLine($"the player picks the skin again at {Time.time:0.##} s");
@@ -85,32 +89,64 @@ displayModel.GetComponent<ModelSkinController>().ApplySkin(1);
 Wait(5);
 Console.WriteLine($"and again at {Time.time:0.##} s");
 displayModel.GetComponent<ModelSkinController>().ApplySkin(1);
+Wait(0.1f);
+PrintBone(displayMainWeapon);
 
 Console.WriteLine("== A run: a Stage, a Bandit wearing the skin and one wearing the default");
 new GameObject("Stage").AddComponent<Stage>();
 var body = Object.Instantiate(bandit.bodyPrefab);
 var model = body.GetComponent<ModelLocator>().modelTransform;
+var bones = new[] { "ROOT", "ROOT/base/stomach/chest/clavicle.l/upper_arm.l", "ROOT/base/stomach/chest/clavicle.r/upper_arm.r", "ROOT/base/MainWeapon", "SideWeapon" }
+    .Select(path => model.Find("BanditArmature/" + path)).ToArray();
 model.GetComponent<ModelSkinController>().ApplySkin(1);
 var otherModel = Object.Instantiate(bandit.bodyPrefab).GetComponent<ModelLocator>().modelTransform;
 otherModel.GetComponent<ModelSkinController>().ApplySkin(0);
 PrintWorn(model);
 Console.WriteLine($"inverse kinematics enabled: skinned body {model.GetComponent<InverseKinematics>().enabled}, default body {otherModel.GetComponent<InverseKinematics>().enabled}");
+Wait(0.1f);
+Array.ForEach(bones, PrintBone);
+
+face = model.GetComponentsInChildren<SkinnedMeshRenderer>(true).Single(r => r.name == "Bandit2BodyMesh");
+Console.WriteLine("== Out of combat, the Bandit2BodyMesh face blinks");
+Wait(6);
+Console.WriteLine("== In combat");
+body.GetComponent<CharacterBody>().outOfCombat = false;
+Wait(1);
 
 Console.WriteLine("== The run's events on the skinned body, time moving on between them");
-Raise("TakeDamage", 0.5f, new DamageReport());
+Raise("TakeDamage", 1, new DamageReport());
 Raise("Heal", 0.5f, 20f);
 Raise("Heal", 0.5f, 40f);
-Raise("LevelUp", 0.5f);
+Raise("LevelUp", 1.5f);
 Raise("GetItem", 10, ItemIndex.None);
 Raise("UseSecondary", 0.5f);
 Raise("UseSecondary", 10);
 Raise("UseSpecial", 0.5f);
 Raise("TeleporterStart", 0.5f);
-Raise("DefeatBossGroup", 20);
 Raise("DefeatBossGroup", 0.5f);
-Raise("ShrineFailure", 0.5f);
+Raise("ShrineFailure", 20);
+Raise("DefeatBossGroup", 0.5f);
 Raise("Idle", 0.5f);
-Raise("Death", 0.5f);
+
+Console.WriteLine("== Out of combat at 26% of full health, then at 25%");
+body.GetComponent<CharacterBody>().outOfCombat = true;
+var health = body.GetComponent<HealthComponent>();
+health.health = health.fullHealth * 0.26f;
+Wait(1);
+health.health = health.fullHealth * 0.25f;
+Wait(8);
+
+Console.WriteLine("== The animator's side weapon layer weight goes to 1, then 0.5, then 0");
+var animator = model.GetComponent<Animator>();
+foreach (var weight in new[] { 1, 0.5f, 0 })
+{
+    animator.SetLayerWeight(animator.GetLayerIndex("Body, SideWeapon"), weight);
+    Wait(0.1f);
+    Console.Write($"weight {weight}: ");
+    PrintBone(bones[4]);
+}
+
+Raise("Death", 3);
 Console.WriteLine("raise TakeDamage on the body with the default skin");
 EventSub.Raise("TakeDamage", otherModel.parent.gameObject, new DamageReport());
 
@@ -119,6 +155,34 @@ void Raise(string eventName, float thenWait, params object[] args)
     Console.WriteLine($"raise {eventName}{string.Concat(args.Where(a => a is float).Select(a => " " + a))} at {Time.time:0.##} s");
     EventSub.Raise(eventName, body, args);
     Wait(thenWait);
+}
+
+// Runs frames for that long, printing the face when its set of shapes changes and where it settles.
+void Wait(float seconds)
+{
+    for (var end = Time.time + seconds; Time.time < end;)
+    {
+        EngineStandIn.RunFrame(0.05f);
+        ShowFace(false);
+    }
+    ShowFace(true);
+}
+
+void ShowFace(bool settled)
+{
+    if (!face)
+    {
+        return;
+    }
+    var shapes = Enumerable.Range(0, face.sharedMesh.blendShapeCount).Where(i => face.GetBlendShapeWeight(i) > 0).ToArray();
+    var names = string.Join(",", shapes.Select(face.sharedMesh.GetBlendShapeName));
+    var text = string.Join(", ", shapes.Select(i => $"{face.sharedMesh.GetBlendShapeName(i)} {face.GetBlendShapeWeight(i):0}"));
+    if (settled ? text != shownFace : names != shownShapes)
+    {
+        Console.WriteLine($"  {Time.time:0.00} s face: {(text == "" ? "neutral" : text)}");
+        shownFace = text;
+    }
+    shownShapes = names;
 }
 
 Console.WriteLine("== Character select: the display switches back to the default skin");
@@ -145,10 +209,4 @@ static string Spliced(Transform[] bones, string after)
     return i < 0 || inserted.Length == 0 ? "" : $", {inserted.Length} after {after} ({inserted[0]} to {inserted[^1]}, in {inserted[0].root})";
 }
 
-static void Wait(float seconds)
-{
-    for (var end = Time.time + seconds; Time.time < end;)
-    {
-        EngineStandIn.RunFrame(0.05f);
-    }
-}
+static void PrintBone(Transform bone) => Console.WriteLine($"  {bone}: scale {bone.localScale}, position {bone.localPosition}, parent {bone.parent}");

@@ -28,6 +28,8 @@ namespace MwSkinAdditions
 
         public event Action<GameObject> SkinAppliedRun;
         public event Action<GameObject> SkinAppliedLobby;
+        // The game's side raises these through Raise, by name.
+#pragma warning disable CS0067
         public event Action<GameObject> BearDamageBlock;
         public event Action<GameObject, float> Heal;
         public event Action<GameObject, DamageReport> TakeDamage;
@@ -49,6 +51,7 @@ namespace MwSkinAdditions
         public event Action<GameObject> UseSecondary;
         public event Action<GameObject> UseSpecial;
         public event Action<GameObject> UseUtility;
+#pragma warning restore CS0067
 
         static readonly List<EventSub> initialised = new List<EventSub>();
 
@@ -69,13 +72,15 @@ namespace MwSkinAdditions
                 AddOnce<VoiceController>(body.gameObject).voiceGroups = options.voiceGroups;
                 if (options.useAnimations)
                 {
-                    AddOnce<ExpressionController>(body.gameObject);
+                    AddOnce<ExpressionController>(body.gameObject).options = options;
                 }
+                GiveBoneTransformations(self.transform, TransformContexts.Body);
                 SkinAppliedRun?.Invoke(body.gameObject);
             }
             else if (skin == skinDefs[1])
             {
                 AddOnce<VoiceController>(self.gameObject).voiceGroups = options.voiceGroups;
+                GiveBoneTransformations(self.transform, TransformContexts.LobbyDisplayPrefab);
                 SkinAppliedLobby?.Invoke(self.gameObject);
             }
         }
@@ -91,6 +96,16 @@ namespace MwSkinAdditions
             {
                 var handlers = (Delegate)typeof(EventSub).GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(eventSub);
                 handlers?.DynamicInvoke(new object[] { body }.Concat(args).ToArray());
+            }
+        }
+
+        /// <summary>Once per model: its own copies of the bone transformations of that context.</summary>
+        void GiveBoneTransformations(Transform model, TransformContexts context)
+        {
+            if (!model.GetComponent<BoneTransformationController>())
+            {
+                model.gameObject.AddComponent<BoneTransformationController>().transformations =
+                    options.boneTransformations.Where(b => (b.contexts & context) != 0).Select(b => b.CopyFor(model)).Where(b => b != null).ToArray();
             }
         }
 
@@ -225,11 +240,101 @@ namespace MwSkinAdditions
         }
     }
 
+    /// <summary>
+    /// Plays blend shape animations on the body's model, one a layer: blinks every few seconds,
+    /// the first conditional idle whose condition holds, and the reactions it is asked for.
+    /// </summary>
     public class ExpressionController : MonoBehaviour
     {
         public CharacterBody characterBody;
+        internal EventSubOptions options = new EventSubOptions();
+        readonly Dictionary<int, Playing> layers = new Dictionary<int, Playing>();
+        readonly HashSet<(SkinnedMeshRenderer renderer, int index)> touched = new HashSet<(SkinnedMeshRenderer, int)>();
+        float nextBlinkTime;
 
-        public void TryPlayAnimation(BlendShapeAnimation animation) { }
+        class Playing
+        {
+            public BlendShapeAnimation animation;
+            public IdleAnimation idle;
+            /// <summary>The fade-in starts at start; the fade-out at end.</summary>
+            public float start, end;
+
+            public bool Done(float time) => time >= end + animation.fadeOut;
+
+            public float Weight(float time) => 100 * Math.Max(0, Math.Min(Math.Min(1,
+                animation.fadeIn > 0 ? (time - start) / animation.fadeIn : 1),
+                animation.fadeOut > 0 ? (end + animation.fadeOut - time) / animation.fadeOut : time < end ? 1 : 0));
+        }
+
+        void Awake()
+        {
+            characterBody = GetComponent<CharacterBody>();
+            nextBlinkTime = Time.time + Random.Range(2f, 6f);
+        }
+
+        /// <summary>Starts animation on its layer unless that layer plays one of higher priority.</summary>
+        public void TryPlayAnimation(BlendShapeAnimation animation) => TryPlay(animation, null);
+
+        void TryPlay(BlendShapeAnimation animation, IdleAnimation idle)
+        {
+            if (!layers.TryGetValue(animation.layer, out var playing) || playing.Done(Time.time) || playing.animation.priority <= animation.priority)
+            {
+                layers[animation.layer] = new Playing { animation = animation, idle = idle, start = Time.time, end = Time.time + animation.fadeIn + animation.duration };
+            }
+        }
+
+        void Update()
+        {
+            var time = Time.time;
+            foreach (var layer in layers.Where(l => l.Value.Done(time)).Select(l => l.Key).ToList())
+            {
+                layers.Remove(layer);
+            }
+
+            // An idle face holds until its condition ends; another idle's face takes a layer that is
+            // free or fading out.
+            var idle = options.conditionalIdleAnimations.FirstOrDefault(i => i.condition(this));
+            foreach (var playing in layers.Values.Where(p => p.idle != null && p.idle != idle))
+            {
+                playing.end = Math.Min(playing.end, time);
+            }
+            foreach (var animation in idle?.animations ?? Array.Empty<BlendShapeAnimation>())
+            {
+                if (!layers.TryGetValue(animation.layer, out var playing) || playing.end <= time)
+                {
+                    TryPlay(animation, idle);
+                }
+            }
+
+            if (time >= nextBlinkTime)
+            {
+                nextBlinkTime = time + Random.Range(2f, 6f);
+                if (!layers.Values.Any(p => p.animation.blocksBlink))
+                {
+                    foreach (var blink in options.blinkAnimations)
+                    {
+                        TryPlay(blink, null);
+                    }
+                }
+            }
+
+            var weights = touched.ToDictionary(k => k, k => 0f);
+            var renderers = GetComponent<ModelLocator>().modelTransform.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+            foreach (var playing in layers.Values)
+            {
+                var renderer = renderers.FirstOrDefault(r => r.name == playing.animation.rendererName);
+                var index = renderer && renderer.sharedMesh ? renderer.sharedMesh.GetBlendShapeIndex(playing.animation.blendShapeName) : -1;
+                if (index >= 0)
+                {
+                    touched.Add((renderer, index));
+                    weights[(renderer, index)] = Math.Max(weights.TryGetValue((renderer, index), out var weight) ? weight : 0, playing.Weight(time));
+                }
+            }
+            foreach (var pair in weights)
+            {
+                pair.Key.renderer.SetBlendShapeWeight(pair.Key.index, pair.Value);
+            }
+        }
     }
 
     [Flags]
@@ -265,8 +370,62 @@ namespace MwSkinAdditions
             this.contexts = contexts;
         }
 
-        public void SetRelativeBoneOverrideByPath(string bonePath) { }
+        Transform model, bone, newParent, originalParent;
+        Vector3 firstPosition;
 
-        public void RemoveAllOverrides() { }
+        /// <summary>This transformation's own copy for model, or null when model has no such bone.</summary>
+        internal BoneTransformation CopyFor(Transform model)
+        {
+            var copy = (BoneTransformation)MemberwiseClone();
+            copy.model = model;
+            copy.bone = model.Find(path);
+            if (!copy.bone)
+            {
+                return null;
+            }
+            copy.originalParent = copy.bone.parent;
+            copy.firstPosition = copy.bone.localPosition;
+            copy.newParent = newParentPath == null ? null : model.Find(newParentPath);
+            return copy;
+        }
+
+        /// <summary>
+        /// Raises OnUpdate, then scales the bone and places it: under relativeBoneOverride at
+        /// positionOverride, else under newParent at position, else at its first position plus position.
+        /// </summary>
+        internal void Apply(Animator modelAnimator)
+        {
+            animator = modelAnimator;
+            OnUpdate?.Invoke(this);
+            var parent = relativeBoneOverride ? relativeBoneOverride : newParent ? newParent : originalParent;
+            if (bone.parent != parent)
+            {
+                bone.parent = parent;
+            }
+            bone.localScale = scale;
+            bone.localPosition = relativeBoneOverride ? positionOverride : newParent ? position : firstPosition + position;
+        }
+
+        public void SetRelativeBoneOverrideByPath(string bonePath) => relativeBoneOverride = model.Find(bonePath);
+
+        public void RemoveAllOverrides()
+        {
+            relativeBoneOverride = null;
+            positionOverride = Vector3.zero;
+        }
+    }
+
+    /// <summary>Applies its model's own copies of the bone transformations every LateUpdate.</summary>
+    public class BoneTransformationController : MonoBehaviour
+    {
+        internal BoneTransformation[] transformations = Array.Empty<BoneTransformation>();
+
+        void LateUpdate()
+        {
+            foreach (var transformation in transformations)
+            {
+                transformation.Apply(GetComponent<Animator>());
+            }
+        }
     }
 }
