@@ -255,6 +255,7 @@ namespace MwSkinAdditions
         class Playing
         {
             public BlendShapeAnimation animation;
+            public SkinnedMeshRenderer renderer;
             public IdleAnimation idle;
             /// <summary>The fade-in starts at start; the fade-out at end.</summary>
             public float start, end;
@@ -279,7 +280,8 @@ namespace MwSkinAdditions
         {
             if (!layers.TryGetValue(animation.layer, out var playing) || playing.Done(Time.time) || playing.animation.priority <= animation.priority)
             {
-                layers[animation.layer] = new Playing { animation = animation, idle = idle, start = Time.time, end = Time.time + animation.fadeIn + animation.duration };
+                var renderer = GetComponent<ModelLocator>().modelTransform.GetComponentsInChildren<SkinnedMeshRenderer>(true).FirstOrDefault(r => r.name == animation.rendererName);
+                layers[animation.layer] = new Playing { animation = animation, renderer = renderer, idle = idle, start = Time.time, end = Time.time + animation.fadeIn + animation.duration };
             }
         }
 
@@ -319,10 +321,9 @@ namespace MwSkinAdditions
             }
 
             var weights = touched.ToDictionary(k => k, k => 0f);
-            var renderers = GetComponent<ModelLocator>().modelTransform.GetComponentsInChildren<SkinnedMeshRenderer>(true);
             foreach (var playing in layers.Values)
             {
-                var renderer = renderers.FirstOrDefault(r => r.name == playing.animation.rendererName);
+                var renderer = playing.renderer;
                 var index = renderer && renderer.sharedMesh ? renderer.sharedMesh.GetBlendShapeIndex(playing.animation.blendShapeName) : -1;
                 if (index >= 0)
                 {

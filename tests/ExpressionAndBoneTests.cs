@@ -27,9 +27,8 @@ namespace KayokoBandit.Tests
 
         static Transform SkinnedModel(out GameObject body, out SkinnedMeshRenderer face)
         {
-            var model = Host.SpawnBandit(out _);
-            model.GetComponent<ModelSkinController>().ApplySkin(1);
-            body = model.parent.gameObject;
+            body = Host.SpawnSkinnedBandit(out _);
+            var model = body.GetComponent<ModelLocator>().modelTransform;
             face = model.GetComponentsInChildren<SkinnedMeshRenderer>(true).Single(r => r.name == "Bandit2BodyMesh");
             return model;
         }

@@ -40,6 +40,14 @@ namespace KayokoBandit.Tests
             return UnityEngine.Object.Instantiate(bandit.bodyPrefab).GetComponent<ModelLocator>().modelTransform;
         }
 
+        /// <summary>Spawns a Bandit2Body as SpawnBandit does and applies the new skin to its model; returns the body.</summary>
+        public static GameObject SpawnSkinnedBandit(out SurvivorDef bandit)
+        {
+            var model = SpawnBandit(out bandit);
+            model.GetComponent<ModelSkinController>().ApplySkin(1);
+            return model.parent.gameObject;
+        }
+
         static readonly FieldInfo skinsField = typeof(KayokoBanditPlugin).GetField("skins", BindingFlags.NonPublic | BindingFlags.Static);
 
         /// <summary>The plugin's skins slots: 0 the body skin, 1 the display skin.</summary>

@@ -19,17 +19,10 @@ namespace KayokoBandit.Tests
             return posted.Select(p => p.eventName).ToArray();
         }
 
-        static GameObject SkinnedBody(out SurvivorDef bandit)
-        {
-            var model = Host.SpawnBandit(out bandit);
-            model.GetComponent<ModelSkinController>().ApplySkin(1);
-            return model.parent.gameObject;
-        }
-
         [Fact]
         public void GameEvent_PostsALineOfItsSetOnTheSkinnedBodyOnly()
         {
-            var body = SkinnedBody(out var bandit);
+            var body = Host.SpawnSkinnedBandit(out var bandit);
             var other = UnityEngine.Object.Instantiate(bandit.bodyPrefab);
             other.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>().ApplySkin(0);
 
@@ -41,7 +34,7 @@ namespace KayokoBandit.Tests
         [Fact]
         public void VoiceRules_HealThresholdGroupCooldownUniqueLinesAndLobbySpacing()
         {
-            var body = SkinnedBody(out var bandit);
+            var body = Host.SpawnSkinnedBandit(out var bandit);
             var quarter = body.GetComponent<HealthComponent>().fullHealth * 0.25f;
 
             Assert.Empty(Posted(body, () => EventSub.Raise("Heal", body, quarter)));
