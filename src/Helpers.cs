@@ -22,8 +22,8 @@ namespace KayokoBandit
             }
             var prefab = UnityEngine.Object.Instantiate(gameObject, prefabHolder.transform);
             // Instances later made from this clone get "(Clone)" appended by Instantiate, and
-            // RemoveClone trims it once they become active.
-            prefab.AddComponent<RemoveClone>();
+            // RemoveClone trims it once they become active; a clone of a clone keeps its one.
+            prefab.WithTryComponent<RemoveClone>();
             // The clone's own name is restored here because RemoveClone.Awake does not run while
             // it sits under the inactive holder.
             prefab.name = gameObject.name;

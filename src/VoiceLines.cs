@@ -12,13 +12,13 @@ namespace KayokoBandit
     {
         public static VoiceArray blockOrHeal = new(
             new VoiceInfo(
-                "KayokoBandit_BlockHeal_1",
+                "Play_KayokoBandit_BlockHeal_1",
                 1.100f),
             new VoiceInfo(
-                "KayokoBandit_BlockHeal_2",
+                "Play_KayokoBandit_BlockHeal_2",
                 1.500f),
             new VoiceInfo(
-                "KayokoBandit_BlockHeal_3",
+                "Play_KayokoBandit_BlockHeal_3",
                 1.000f)
             );
         public static VoiceArray damage = new(

@@ -38,7 +38,7 @@ namespace KayokoBandit.Tests
             var quarter = body.GetComponent<HealthComponent>().fullHealth * 0.25f;
 
             Assert.Empty(Posted(body, () => EventSub.Raise("Heal", body, quarter)));
-            Assert.Single(Posted(body, () => EventSub.Raise("Heal", body, quarter + 1)));
+            Assert.StartsWith("Play_KayokoBandit_BlockHeal_", Assert.Single(Posted(body, () => EventSub.Raise("Heal", body, quarter + 1))));
 
             // TeleporterStart and DefeatBossGroup share a group; Death is in another.
             Assert.Single(Posted(body, () => EventSub.Raise("TeleporterStart", body)));
