@@ -423,9 +423,10 @@ namespace MwSkinAdditions
 
         void LateUpdate()
         {
+            var animator = GetComponent<Animator>();
             foreach (var transformation in transformations)
             {
-                transformation.Apply(GetComponent<Animator>());
+                transformation.Apply(animator);
             }
         }
     }
