@@ -112,13 +112,13 @@ namespace KayokoBandit
         {
             // WaitForCompletion blocks until the game's shader is loaded, so every material below
             // gets it in the same call.
-            var shader = Addressables.LoadAssetAsync<Shader>((object)shaderPath).WaitForCompletion();
+            var shader = Addressables.LoadAssetAsync<Shader>(shaderPath).WaitForCompletion();
 
-            foreach(var mP in materialPaths)
+            foreach(var materialPath in materialPaths)
             {
                 // A wrong path gives a null material. Setting its shader then throws, and the
                 // materials after it are skipped.
-                var mat = assetBundle.LoadAsset<Material>(mP);
+                var mat = assetBundle.LoadAsset<Material>(materialPath);
                 mat.shader = shader;
                 materialsWithRoRShader.Add(mat);
             }
@@ -219,11 +219,11 @@ namespace KayokoBandit
                                 // The bones are listed from the prefab root down its child-0
                                 // chain, parent before child. Changing the prefab's hierarchy
                                 // changes which transforms are listed.
-                                var thing = c.transform;
+                                var bone = c.transform;
                                 {
-                                    c.newBones.Add(thing);
-                                    c.newBones.Add(thing.GetChild(0, out var thing1));
-                                    c.newBones.Add(thing1.GetChild(0, out var thing2));
+                                    c.newBones.Add(bone);
+                                    c.newBones.Add(bone.GetChild(0, out var bone1));
+                                    c.newBones.Add(bone1.GetChild(0, out var bone2));
                                 }
                             }
                         }),
@@ -245,37 +245,37 @@ namespace KayokoBandit
                                 c.rendererPaths.AddRange(skinnedRendererPaths);
                                 c.afterPath = "BanditArmature/ROOT/base/stomach/chest/head/hat";
 
-                                var thing = c.transform;
+                                var bone = c.transform;
                                 {
-                                    c.newBones.Add(thing);
-                                    c.newBones.Add(thing.GetChild(0, out var thing1));
-                                    c.newBones.Add(thing1.GetChild(0, out var thing2));
-                                    c.newBones.Add(thing2.GetChild(0, out var thing3));
-                                    c.newBones.Add(thing3.GetChild(0, out var thing4));
+                                    c.newBones.Add(bone);
+                                    c.newBones.Add(bone.GetChild(0, out var bone1));
+                                    c.newBones.Add(bone1.GetChild(0, out var bone2));
+                                    c.newBones.Add(bone2.GetChild(0, out var bone3));
+                                    c.newBones.Add(bone3.GetChild(0, out var bone4));
 
                                     // Child branches are added in the order 0, 2, 1, 3, 4, so the
                                     // list does not follow sibling order. Keep it as it is when
                                     // editing.
-                                    c.newBones.Add(thing.GetChild(2, out var thing5));
-                                    c.newBones.Add(thing5.GetChild(0, out var thing6));
-                                    c.newBones.Add(thing6.GetChild(0, out var thing7));
+                                    c.newBones.Add(bone.GetChild(2, out var bone5));
+                                    c.newBones.Add(bone5.GetChild(0, out var bone6));
+                                    c.newBones.Add(bone6.GetChild(0, out var bone7));
 
-                                    c.newBones.Add(thing.GetChild(1, out var thing8));
-                                    c.newBones.Add(thing8.GetChild(0, out var thing9));
-                                    c.newBones.Add(thing9.GetChild(0, out var thing10));
+                                    c.newBones.Add(bone.GetChild(1, out var bone8));
+                                    c.newBones.Add(bone8.GetChild(0, out var bone9));
+                                    c.newBones.Add(bone9.GetChild(0, out var bone10));
 
-                                    c.newBones.Add(thing.GetChild(3, out var thing11));
-                                    c.newBones.Add(thing11.GetChild(0, out var thing12));
-                                    c.newBones.Add(thing12.GetChild(0, out var thing13));
+                                    c.newBones.Add(bone.GetChild(3, out var bone11));
+                                    c.newBones.Add(bone11.GetChild(0, out var bone12));
+                                    c.newBones.Add(bone12.GetChild(0, out var bone13));
 
-                                    c.newBones.Add(thing.GetChild(4, out var thing14));
-                                    c.newBones.Add(thing14.GetChild(0, out var thing15));
-                                    c.newBones.Add(thing15.GetChild(0, out var thing16));
-                                    c.newBones.Add(thing16.GetChild(0, out var thing17));
+                                    c.newBones.Add(bone.GetChild(4, out var bone14));
+                                    c.newBones.Add(bone14.GetChild(0, out var bone15));
+                                    c.newBones.Add(bone15.GetChild(0, out var bone16));
+                                    c.newBones.Add(bone16.GetChild(0, out var bone17));
 
-                                    c.newBones.Add(thing15.GetChild(1, out var thing18));
-                                    c.newBones.Add(thing18.GetChild(0, out var thing19));
-                                    c.newBones.Add(thing19.GetChild(0, out var thing20));
+                                    c.newBones.Add(bone15.GetChild(1, out var bone18));
+                                    c.newBones.Add(bone18.GetChild(0, out var bone19));
+                                    c.newBones.Add(bone19.GetChild(0, out var bone20));
                                 }
                             }
                         }),
