@@ -14,11 +14,11 @@ namespace KayokoBandit
 
         public void Awake()
         {
-            var transform = GetComponentInParent<ModelSkinController>().transform;
+            var modelTransform = GetComponentInParent<ModelSkinController>().transform;
             var colliders = new List<DynamicBoneCollider>();
             foreach (var path in paths)
             {
-                var other = transform.Find(path);
+                var other = modelTransform.Find(path);
 
                 if (other)
                 {

@@ -111,7 +111,7 @@ namespace KayokoBandit
             var name = base.name;
             // Seven is the length of "(Clone)". "Body(Clone)" has length 11, giving index 4 and
             // "Body". Names shorter than seven characters make Substring throw.
-            int index = name.Length - 7 - 0;
+            int index = name.Length - 7;
             base.name = name.Substring(0, index);
         }
     }

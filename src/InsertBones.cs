@@ -21,7 +21,7 @@ namespace KayokoBandit
         public void Awake()
         {
             var modelTransform = GetComponentInParent<ModelSkinController>().transform;
-            var afterTransform = modelTransform.transform.Find(afterPath);
+            var afterTransform = modelTransform.Find(afterPath);
             foreach (var rendererPath in rendererPaths)
             {
                 var skinnedMeshRenderer = modelTransform.Find(rendererPath)?.GetComponent<SkinnedMeshRenderer>();
