@@ -59,7 +59,7 @@ namespace KayokoBandit
             eventSub.GetItem += ExpressionOnItem;
         }
 
-        private static void ExpressionOnHit(UnityEngine.GameObject body, DamageReport damageReport)
+        private static void ExpressionOnHit(GameObject body, DamageReport damageReport)
         {
             // Bodies without an ExpressionController are skipped, so these events fire without
             // effect for them.
@@ -71,7 +71,7 @@ namespace KayokoBandit
             }
         }
 
-        private static void ExpressionOnShrineFailure(UnityEngine.GameObject body)
+        private static void ExpressionOnShrineFailure(GameObject body)
         {
             if (body.TryGetComponent<ExpressionController>(out var component))
             {
@@ -81,7 +81,7 @@ namespace KayokoBandit
             }
         }
 
-        private static void ExpressionOnHoldoutOnLevelOnMithrix(UnityEngine.GameObject body)
+        private static void ExpressionOnHoldoutOnLevelOnMithrix(GameObject body)
         {
             if (body.TryGetComponent<ExpressionController>(out var component))
             {
@@ -90,7 +90,7 @@ namespace KayokoBandit
             }
         }
         
-        private static void ExpressionOnItem(UnityEngine.GameObject body, ItemIndex itemIndex)
+        private static void ExpressionOnItem(GameObject body, ItemIndex itemIndex)
         {
             if (body.TryGetComponent<ExpressionController>(out var component))
             {
@@ -99,7 +99,7 @@ namespace KayokoBandit
             }
         }
         
-        private static void ExpressionOnDeath(UnityEngine.GameObject body)
+        private static void ExpressionOnDeath(GameObject body)
         {
             if (body.TryGetComponent<ExpressionController>(out var component))
             {

@@ -52,7 +52,7 @@ namespace KayokoBandit
 
 
             kayokoVoiceVolume = KayokoBanditPlugin.Instance.Config.Bind("Sound", "Kayoko Voice Volume", 1f, "How loud Kayoko's voice is relative to other sound effects.");
-            kayokoVoiceVolume.SettingChanged += (args, obj) => KayokoVoiceVolumeSettingChanged(); 
+            kayokoVoiceVolume.SettingChanged += (sender, args) => KayokoVoiceVolumeSettingChanged(); 
 
 
             // The RiskOfOptions calls sit in their own method, which only runs when that plugin is
